@@ -1,0 +1,90 @@
+using AccurateUpdata;
+using AccurateUpdata.Data;
+using FluentFTP;
+using ICSharpCode.SharpZipLib.Zip;
+using MySql.Data.MySqlClient;
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+// The tests share the databases and DBUtils' current connection.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AccurateUpdate.Tests
+{
+    /// <summary>
+    /// One test a job, run against the MariaDB and FTP servers that services.sh starts.
+    /// </summary>
+    public class JobTests
+    {
+        private static void Execute(string connectionName, string sql)
+        {
+            using (var conn = new MySqlConnection(ConfigurationManager.ConnectionStrings[connectionName].ConnectionString))
+            {
+                conn.Open();
+                var cmd = conn.CreateCommand();
+                cmd.CommandText = sql;
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        private static string NewFolder()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "accurateupdate-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        [Fact]
+        public void ListShowsTheThreeNewestFullPackages()
+        {
+            Execute("eldelixEntities", @"DELETE FROM tb_version_upgrade_info;
+                INSERT INTO tb_version_upgrade_info (VersionID, Version, StartTime, UploadFullFlag, FullFileName, Content) VALUES
+                (1, '1.0', '2026-01-01', 1, 'v1.zip', 'a'), (2, '2.0', '2026-03-01', 1, 'v2.zip', 'b'),
+                (3, '3.0', '2026-05-01', 0, NULL, 'c'), (4, '4.0', '2026-02-01', 1, 'v4.zip', 'd'),
+                (5, '5.0', '2026-04-01', 1, 'v5.zip', 'e');");
+
+            Assert.Equal(new[] { 5, 2, 4 }, DAL.GetData().Select(i => i.VersionID));
+        }
+
+        [Fact]
+        public void DownloadFetchesThePackageFromTheConfiguredFtpServer()
+        {
+            var dir = NewFolder();
+            var package = Path.Combine(dir, "upload.zip");
+            File.WriteAllText(package, "full package");
+            using (var ftp = DESCrypto.CreateFtp())
+                ftp.UploadFile(package, SysConfig.Instance.FtpFullUpgradeDir + "/test-full.zip", FtpRemoteExists.Overwrite, true);
+            var vm = new UpdataVM { LocalPath = dir };
+
+            var local = vm.DownloadFullFile(new UpDataInfo { FullFileName = "test-full.zip" });
+
+            Assert.Equal(Path.Combine(dir, "test-full.zip"), local);
+            Assert.Equal("full package", File.ReadAllText(local));
+            Assert.ThrowsAny<Exception>(() => vm.DownloadFullFile(new UpDataInfo { FullFileName = "missing.zip" }));
+        }
+
+        [Fact]
+        public async Task UnZipFileExtractsThePackageAndDeletesIt()
+        {
+            var dir = NewFolder();
+            Directory.CreateDirectory(Path.Combine(dir, "app", "sub"));
+            File.WriteAllText(Path.Combine(dir, "app", "a.txt"), "a");
+            File.WriteAllText(Path.Combine(dir, "app", "sub", "b.txt"), "b");
+            var zip = Path.Combine(dir, "app.zip");
+            new FastZip().CreateZip(zip, Path.Combine(dir, "app"), true, null);
+            var reports = new List<double>();
+
+            await DESCrypto.UnZipFile(zip, Path.Combine(dir, "out"), reports.Add);
+
+            Assert.Equal("a", File.ReadAllText(Path.Combine(dir, "out", "a.txt")));
+            Assert.Equal("b", File.ReadAllText(Path.Combine(dir, "out", "sub", "b.txt")));
+            Assert.Equal(100, reports.Last());
+            Assert.False(File.Exists(zip));
+        }
+    }
+}
