@@ -41,9 +41,9 @@ namespace AccurateUpdata
         public void SetSqlConnString(int stat)
         {
             if(stat==0)
-                SqlConnectionString =DESCrypto.Decrypt(entConstr);
+                SqlConnectionString =DESCrypto.Decrypt(ConfigurationManager.ConnectionStrings["eldelixEntities"]?.ConnectionString ?? entConstr);
             else if (stat == 1)
-                SqlConnectionString = DESCrypto.Decrypt(entConstr_dev);
+                SqlConnectionString = DESCrypto.Decrypt(ConfigurationManager.ConnectionStrings["eldelixEntities_dev"]?.ConnectionString ?? entConstr_dev);
         }
 
         internal string GetDBName()

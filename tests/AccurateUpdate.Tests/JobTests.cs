@@ -52,6 +52,21 @@ namespace AccurateUpdate.Tests
         }
 
         [Fact]
+        public void SwitchingDatabaseReadsThatDatabase()
+        {
+            const string insert = @"DELETE FROM tb_version_upgrade_info;
+                INSERT INTO tb_version_upgrade_info (VersionID, Version, StartTime, UploadFullFlag, FullFileName, Content)
+                VALUES ({0}, '1.0', '2026-01-01', 1, 'v.zip', 'x');";
+            Execute("eldelixEntities", string.Format(insert, 10));
+            Execute("eldelixEntities_dev", string.Format(insert, 20));
+
+            DBUtils.GetInstance().SetSqlConnString(1);
+            Assert.Equal(20, DAL.GetData().Single().VersionID);
+            DBUtils.GetInstance().SetSqlConnString(0);
+            Assert.Equal(10, DAL.GetData().Single().VersionID);
+        }
+
+        [Fact]
         public void DownloadFetchesThePackageFromTheConfiguredFtpServer()
         {
             var dir = NewFolder();
