@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
+using Verson;
 
 namespace AccurateUpdata
 {
@@ -111,11 +112,12 @@ namespace AccurateUpdata
         }
 
         /// <summary>
-        /// 解压全量包到UnZipPath
+        /// 解压全量包到UnZipPath，并写入该包的版本文件
         /// </summary>
         internal async Task InstallFullFile(UpDataInfo info)
         {
             await DESCrypto.UnZipFile(info.FullFilePath, UnZipPath);
+            Uitily.CreateVerFile(info.StartTime, info.Version, info.SubVersion, Path.Combine(UnZipPath, Uitily.File));
         }
 
         /// <summary>

@@ -147,16 +147,16 @@ namespace Verson
                 if (fpix != Fpix)
                     return null;
 
-                var spix = System.Text.Encoding.Default.GetString(data, 20, 11);
+                var spix = System.Text.Encoding.Default.GetString(data, 20, 6);
                 if (spix != Spix)
                     return null;
 
                 VersionInfo version = new VersionInfo();
-                version.VerDateTime = DateTime.ParseExact(BitConverter.ToInt64(data, 31).ToString(), "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
-                version.UpDateTime = DateTime.ParseExact(BitConverter.ToInt64(data, 39).ToString(), "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
+                version.VerDateTime = DateTime.ParseExact(BitConverter.ToInt64(data, 26).ToString(), "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
+                version.UpDateTime = DateTime.ParseExact(BitConverter.ToInt64(data, 34).ToString(), "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
 
-                var verx= System.Text.Encoding.Default.GetString(data, 47, 40);
-                var subver= System.Text.Encoding.Default.GetString(data, 87, 40);
+                var verx= System.Text.Encoding.Default.GetString(data, 42, 40);
+                var subver= System.Text.Encoding.Default.GetString(data, 82, 40);
                 version.Ver= Decrypt(verx.Trim());
                 version.SubVer= Decrypt(subver.Trim());
                 return version;

@@ -9,6 +9,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Verson;
 using Xunit;
 
 // The tests share the databases and DBUtils' current connection.
@@ -100,6 +101,26 @@ namespace AccurateUpdate.Tests
             Assert.Equal("b", File.ReadAllText(Path.Combine(dir, "out", "sub", "b.txt")));
             Assert.Equal(100, reports.Last());
             Assert.False(File.Exists(zip));
+        }
+
+        [Fact]
+        public async Task PresetInstallWritesTheVersionFileThatGetVersionReads()
+        {
+            var dir = NewFolder();
+            var zip = Path.Combine(dir, "app.zip");
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "a");
+            new FastZip().CreateZip(zip, dir, false, @"a\.txt$");
+            var time = new DateTime(2026, 5, 1, 8, 30, 15);
+            var vm = new UpdataVM { UnZipPath = Path.Combine(dir, "out") };
+
+            await vm.InstallFullFile(new UpDataInfo { FullFilePath = zip, StartTime = time, Version = "102", SubVersion = "V1.0.2" });
+            // GetVersion reads the file beside the running program.
+            File.Copy(Path.Combine(dir, "out", Uitily.File), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Uitily.File), true);
+            var version = Uitily.GetVersion();
+
+            Assert.Equal(time, version.VerDateTime);
+            Assert.Equal("102", version.Ver);
+            Assert.Equal("V1.0.2", version.SubVer);
         }
     }
 }
