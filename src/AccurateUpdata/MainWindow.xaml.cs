@@ -58,7 +58,7 @@ namespace AccurateUpdata
                 MessageBox.Show("请选择要下载的全量文件", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return false;
             }
-            if (System.IO.Path.GetInvalidPathChars().Any(a => _vm.LocalPath.Contains(a)))
+            if (System.IO.Path.GetInvalidPathChars().Any(a => _vm.LocalPath?.Contains(a) == true))
             {
                 MessageBox.Show("请选择存放下载文件的本地文件夹有误", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return false;
