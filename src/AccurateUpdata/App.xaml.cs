@@ -16,8 +16,8 @@ namespace AccurateUpdata
             if (e.Args.Length == 4)
             {
                 int versionid;
-                if (!int.TryParse(e.Args[3], out versionid))
-                    versionid = 0;
+                // 非数字时为0，由SetDownInfoData提示参数错误
+                int.TryParse(e.Args[3], out versionid);
                 window.SetDownInfoData(e.Args[0], e.Args[1], e.Args[2], versionid);
                 window.ShowDownZipFile();
             }
