@@ -2,10 +2,8 @@ using AccurateUpdata;
 using AccurateUpdata.Data;
 using FluentFTP;
 using ICSharpCode.SharpZipLib.Zip;
-using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -22,17 +20,6 @@ namespace AccurateUpdate.Tests
     /// </summary>
     public class JobTests
     {
-        private static void Execute(string connectionName, string sql)
-        {
-            using (var conn = new MySqlConnection(ConfigurationManager.ConnectionStrings[connectionName].ConnectionString))
-            {
-                conn.Open();
-                var cmd = conn.CreateCommand();
-                cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
-            }
-        }
-
         private static string NewFolder()
         {
             var dir = Path.Combine(Path.GetTempPath(), "accurateupdate-" + Guid.NewGuid().ToString("N"));
@@ -43,7 +30,7 @@ namespace AccurateUpdate.Tests
         [Fact]
         public void ListShowsTheThreeNewestFullPackages()
         {
-            Execute("eldelixEntities", @"DELETE FROM tb_version_upgrade_info;
+            DBUtils.GetInstance().ExecuteNonQuery(@"DELETE FROM tb_version_upgrade_info;
                 INSERT INTO tb_version_upgrade_info (VersionID, Version, StartTime, UploadFullFlag, FullFileName, Content) VALUES
                 (1, '1.0', '2026-01-01', 1, 'v1.zip', 'a'), (2, '2.0', '2026-03-01', 1, 'v2.zip', 'b'),
                 (3, '3.0', '2026-05-01', 0, NULL, 'c'), (4, '4.0', '2026-02-01', 1, 'v4.zip', 'd'),
@@ -58,10 +45,10 @@ namespace AccurateUpdate.Tests
             const string insert = @"DELETE FROM tb_version_upgrade_info;
                 INSERT INTO tb_version_upgrade_info (VersionID, Version, StartTime, UploadFullFlag, FullFileName, Content)
                 VALUES ({0}, '1.0', '2026-01-01', 1, 'v.zip', 'x');";
-            Execute("eldelixEntities", string.Format(insert, 10));
-            Execute("eldelixEntities_dev", string.Format(insert, 20));
-
+            DBUtils.GetInstance().ExecuteNonQuery(string.Format(insert, 10));
             DBUtils.GetInstance().SetSqlConnString(1);
+            DBUtils.GetInstance().ExecuteNonQuery(string.Format(insert, 20));
+
             Assert.Equal(20, DAL.GetData().Single().VersionID);
             DBUtils.GetInstance().SetSqlConnString(0);
             Assert.Equal(10, DAL.GetData().Single().VersionID);
