@@ -66,8 +66,11 @@ namespace AccurateUpdata
                         
                          var total =f.Length* 1.5;
                          double finishSize = 0;
+                         var root = Path.GetFullPath(destDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                          while ((entry = s.GetNextEntry()) != null)
                          {
+                             if (!Path.GetFullPath(Path.Combine(destDir, entry.Name)).StartsWith(root, StringComparison.Ordinal))
+                                 throw new IOException("Zip entry outside the target folder: " + entry.Name);
                              if (entry.IsDirectory)
                              {
 

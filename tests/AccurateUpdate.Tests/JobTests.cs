@@ -91,6 +91,21 @@ namespace AccurateUpdate.Tests
         }
 
         [Fact]
+        public async Task UnZipFileWritesNothingOutsideTheTargetFolder()
+        {
+            var dir = NewFolder();
+            var zip = Path.Combine(dir, "bad.zip");
+            using (var s = new ZipOutputStream(File.Create(zip)))
+            {
+                s.PutNextEntry(new ZipEntry("../outside.txt"));
+                s.Write(new byte[] { 1 }, 0, 1);
+            }
+
+            await Assert.ThrowsAnyAsync<IOException>(() => DESCrypto.UnZipFile(zip, Path.Combine(dir, "out")));
+            Assert.False(File.Exists(Path.Combine(dir, "outside.txt")));
+        }
+
+        [Fact]
         public async Task PresetInstallWritesTheVersionFileThatGetVersionReads()
         {
             var dir = NewFolder();
