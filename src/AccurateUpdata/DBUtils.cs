@@ -158,7 +158,7 @@ namespace AccurateUpdata
                 MySqlCommand command = conn.CreateCommand();
                 command.CommandText = sqlCommandString;
                 object result = command.ExecuteScalar();
-                if (result.Equals(DBNull.Value))
+                if (result == null || result.Equals(DBNull.Value))
                 {
                     num = 0;
                 }
@@ -178,7 +178,7 @@ namespace AccurateUpdata
             command.CommandText = sqlCommandString;
             object obj = command.ExecuteScalar();
             int num;
-            if (obj.Equals(DBNull.Value))
+            if (obj == null || obj.Equals(DBNull.Value))
             {
                 num = 0;
             }
@@ -197,7 +197,7 @@ namespace AccurateUpdata
                 MySqlCommand command = connection.CreateCommand();
                 command.CommandText = sqlCommandString;
                 object obj = command.ExecuteScalar();
-                if (obj.Equals(DBNull.Value))
+                if (obj == null || obj.Equals(DBNull.Value))
                 {
                     num = default(decimal);
                 }
@@ -221,7 +221,7 @@ namespace AccurateUpdata
                     command.Parameters.AddRange(parameters);
                 }
                 object obj = command.ExecuteScalar();
-                if (obj.Equals(DBNull.Value))
+                if (obj == null || obj.Equals(DBNull.Value))
                 {
                     num = 0;
                 }
@@ -240,7 +240,7 @@ namespace AccurateUpdata
             {
                 command.Connection = connection;
                 object obj = command.ExecuteScalar();
-                if (obj.Equals(DBNull.Value))
+                if (obj == null || obj.Equals(DBNull.Value))
                 {
                     num = 0;
                 }
