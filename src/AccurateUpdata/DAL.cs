@@ -16,7 +16,7 @@ namespace AccurateUpdata
             using (var conn= DBUtils.GetStaticSqlConnection())
             {
                 var cmd = conn.CreateCommand();
-                cmd.CommandText = string.Format("select * from tb_version_upgrade_info WHERE uploadfullflag =1 order BY starttime DESC limit 3;");
+                cmd.CommandText = "select * from tb_version_upgrade_info WHERE uploadfullflag =1 order BY starttime DESC limit 3;";
                 using (var r= cmd.ExecuteReader())
                 {
                     List<Data.UpDataInfo> list = new List<Data.UpDataInfo>();
@@ -56,7 +56,7 @@ namespace AccurateUpdata
           return  DBUtils.GetDataTable("select * from tb_sys_config ;");
         }
 
-        internal static void SaveLos(LogModel log)
+        internal static void SaveLog(LogModel log)
         {
             using (var conn = DBUtils.GetStaticSqlConnection())
             {
@@ -119,15 +119,15 @@ namespace AccurateUpdata
 
 
 
-        public string GetValue(string str)
+        public string GetValue(string configItem)
         {
             if (Datas == null || Datas.Rows.Count == 0)
                 return "";
-            var vs = from DataRow r in Datas.Rows
-                     where string.Equals(r.Field<string>("ConfigItem"),str, StringComparison.OrdinalIgnoreCase)
+            var values = from DataRow r in Datas.Rows
+                     where string.Equals(r.Field<string>("ConfigItem"),configItem, StringComparison.OrdinalIgnoreCase)
                      select r.Field<string>("ConfigValue");
 
-          return vs.FirstOrDefault();
+          return values.FirstOrDefault();
       
         }
 

@@ -152,7 +152,7 @@ namespace AccurateUpdata
                 finally
                 {
                     log.DownLoadEndTime = DateTime.Now;
-                    DAL.SaveLos(log);
+                    DAL.SaveLog(log);
                 }
 
                 if (!string.IsNullOrWhiteSpace(UnZipPath))
