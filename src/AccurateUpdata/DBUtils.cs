@@ -32,9 +32,7 @@ namespace AccurateUpdata
             catch { }
 
             if (connstr == "") connstr = entConstr;
-            var constr = DESCrypto.Decrypt(connstr);
-
-            SqlConnectionString = constr;
+            SqlConnectionString = DESCrypto.Decrypt(connstr);
         }
 
 
@@ -283,7 +281,7 @@ namespace AccurateUpdata
             }
         }
 
-        internal void ExecuteNonQueryWithTransationAndTimeout(string sqlCommandString)
+        internal void ExecuteNonQueryWithTransactionAndTimeout(string sqlCommandString)
         {
             using (MySqlConnection connection = GetStaticSqlConnection())
             {
