@@ -11,40 +11,37 @@ namespace AccurateUpdata
 {
     public class DESCrypto
     {
-        // Methods
         public static string Decrypt(string decryptString)
         {
-            string str2;
+            string result;
             try
             {
                 byte[] rgbKey = Encoding.UTF8.GetBytes(key);
-                byte[] rgbIV = new byte[] { 0x12, 0x34, 0x56, 120, 0x90, 0xab, 0xcd, 0xef };
+                byte[] rgbIV = new byte[] { 0x12, 0x34, 0x56, 0x78, 0x90, 0xab, 0xcd, 0xef };
                 byte[] inputBuffer = Convert.FromBase64String(decryptString);
 
                 DESCryptoServiceProvider provider = new DESCryptoServiceProvider();
 
                 MemoryStream stream = new MemoryStream();
-                CryptoStream stream2 = new CryptoStream(stream, provider.CreateDecryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
+                CryptoStream cryptoStream = new CryptoStream(stream, provider.CreateDecryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
 
-                stream2.Write(inputBuffer, 0, inputBuffer.Length);
-                stream2.FlushFinalBlock();
-                str2 = Encoding.UTF8.GetString(stream.ToArray());
+                cryptoStream.Write(inputBuffer, 0, inputBuffer.Length);
+                cryptoStream.FlushFinalBlock();
+                result = Encoding.UTF8.GetString(stream.ToArray());
             }
             catch
             {
-                str2 = decryptString;
+                result = decryptString;
             }
-            return str2;
+            return result;
         }
 
 
         public static FtpClient CreateFtp()
         {
-            var uuid = new Uri("ftp://" + SysConfig.Instance.FtpIPAddress);
-            var u = SysConfig.Instance.FtpUser;
-            var p = SysConfig.Instance.FtpPassword;
-            FtpClient ftp = new FtpClient(uuid);
-            ftp.Credentials = new System.Net.NetworkCredential(u, p);
+            var uri = new Uri("ftp://" + SysConfig.Instance.FtpIPAddress);
+            FtpClient ftp = new FtpClient(uri);
+            ftp.Credentials = new System.Net.NetworkCredential(SysConfig.Instance.FtpUser, SysConfig.Instance.FtpPassword);
             ftp.Connect();
             return ftp;
         }
@@ -53,101 +50,92 @@ namespace AccurateUpdata
         /// <param name="action">0-100</param>
         public static async Task UnZipFile(string srcZipFile, string destDir, Action<double> action=null)
         {
-            try
-            {
-                if (!Directory.Exists(destDir)) Directory.CreateDirectory(destDir);
-                var run  =Task.Run(()=>
+            if (!Directory.Exists(destDir)) Directory.CreateDirectory(destDir);
+            await Task.Run(()=>
+             {
+               
+                 var f = File.OpenRead(srcZipFile.Trim());
+                 using (ZipInputStream s = new ZipInputStream(f))
                  {
-                   
-                     var f = File.OpenRead(srcZipFile.Trim());
-                     using (ZipInputStream s = new ZipInputStream(f))
+                     ZipEntry entry;
+                    
+                     var total =f.Length* 1.5;
+                     double finishSize = 0;
+                     var root = Path.GetFullPath(destDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                     while ((entry = s.GetNextEntry()) != null)
                      {
-                         ZipEntry entry;
-                        
-                         var total =f.Length* 1.5;
-                         double finishSize = 0;
-                         var root = Path.GetFullPath(destDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                         while ((entry = s.GetNextEntry()) != null)
+                         if (!Path.GetFullPath(Path.Combine(destDir, entry.Name)).StartsWith(root, StringComparison.Ordinal))
+                             throw new IOException("Zip entry outside the target folder: " + entry.Name);
+                         if (entry.IsDirectory)
                          {
-                             if (!Path.GetFullPath(Path.Combine(destDir, entry.Name)).StartsWith(root, StringComparison.Ordinal))
-                                 throw new IOException("Zip entry outside the target folder: " + entry.Name);
-                             if (entry.IsDirectory)
+
+                             string directoryName = Path.Combine(destDir, entry.Name);
+                             if (!Directory.Exists(directoryName)) Directory.CreateDirectory(directoryName);
+                         }
+                         else if (entry.IsFile)
+                         {
+                             var path = Path.Combine(destDir, entry.Name);
+                             var dir = Path.GetDirectoryName(path);
+                             if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
+
+
+                             // unzipping into this program's own folder: skip its own files
+                             destDir = destDir.TrimEnd(new[] { '\\' });
+                             var currentDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(new[] { '\\' });
+                             if (string.Equals(destDir, currentDir, StringComparison.OrdinalIgnoreCase))
                              {
-
-                                 string directoryName = Path.Combine(destDir, entry.Name);
-                                 if (!Directory.Exists(directoryName)) Directory.CreateDirectory(directoryName);
-                             }
-                             else if (entry.IsFile)
-                             {
-                                 var path = Path.Combine(destDir, entry.Name);
-                                 var dir = Path.GetDirectoryName(path);
-                                 if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
-
-
-                                 // not require cust app
-                                 destDir = destDir.TrimEnd(new[] { '\\' });
-                                 var curentDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(new[] { '\\' });
-                                 if (string.Equals(destDir, curentDir, StringComparison.OrdinalIgnoreCase))
+                                 // this program and its config
+                                 if (string.Equals(entry.Name, AppDomain.CurrentDomain.FriendlyName, StringComparison.OrdinalIgnoreCase))
                                  {
-                                     // not cust  self
-                                     if (string.Equals(entry.Name, AppDomain.CurrentDomain.FriendlyName, StringComparison.OrdinalIgnoreCase))
-                                     {
-                                         continue;
-                                     }
-                                     if (string.Equals(entry.Name, AppDomain.CurrentDomain.FriendlyName + ".config", StringComparison.OrdinalIgnoreCase))
-                                     {
-                                         continue;
-                                     }
-
-                                     //  not cust has used
-                                     if (AppDomain.CurrentDomain.GetAssemblies().Any(a => a.Location.Equals(path, StringComparison.OrdinalIgnoreCase)))
-                                     {
-                                         continue;
-                                     }
-
+                                     continue;
                                  }
-                                 using (var writer = File.Create(path))
+                                 if (string.Equals(entry.Name, AppDomain.CurrentDomain.FriendlyName + ".config", StringComparison.OrdinalIgnoreCase))
                                  {
-                                     int size = 2048;
-                                     byte[] data = new byte[size];
-                                     while (true)
-                                     {
-                                         size = s.Read(data, 0, data.Length);
-                                         if (size > 0)
-                                         {
-                                             writer.Write(data, 0, size);
-                                         }
-                                         else
-                                         {
-                                             break;
-                                         }
-                                         finishSize += size;
-                                         var percent = finishSize / total;
-                                         if (percent >= 1)
-                                             percent = 0.96;
-                                         action?.Invoke(percent*100);
-                                     }
-                                     
+                                     continue;
+                                 }
+
+                                 // assemblies this program has loaded
+                                 if (AppDomain.CurrentDomain.GetAssemblies().Any(a => a.Location.Equals(path, StringComparison.OrdinalIgnoreCase)))
+                                 {
+                                     continue;
                                  }
 
                              }
+                             using (var writer = File.Create(path))
+                             {
+                                 int size = 2048;
+                                 byte[] data = new byte[size];
+                                 while (true)
+                                 {
+                                     size = s.Read(data, 0, data.Length);
+                                     if (size > 0)
+                                     {
+                                         writer.Write(data, 0, size);
+                                     }
+                                     else
+                                     {
+                                         break;
+                                     }
+                                     finishSize += size;
+                                     var percent = finishSize / total;
+                                     if (percent >= 1)
+                                         percent = 0.96;
+                                     action?.Invoke(percent*100);
+                                 }
+                                 
+                             }
+
                          }
                      }
-                     action?.Invoke(100);
-                     try {
-                         File.Delete(srcZipFile);
-                     }
-                     catch { }
-                 });
-                await run;
-            }
-            catch
-            {
-                throw;
-            }
+                 }
+                 action?.Invoke(100);
+                 try {
+                     File.Delete(srcZipFile);
+                 }
+                 catch { }
+             });
         }
 
-        // Fields
         private static string key = "YOUR_KEY";
     }
 }
