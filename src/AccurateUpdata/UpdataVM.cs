@@ -117,7 +117,7 @@ namespace AccurateUpdata
         internal async Task InstallFullFile(UpDataInfo info)
         {
             await DESCrypto.UnZipFile(info.FullFilePath, UnZipPath);
-            Uitily.CreateVerFile(info.StartTime, info.Version, info.SubVersion, Path.Combine(UnZipPath, Uitily.File));
+            Utility.CreateVerFile(info.StartTime, info.Version, info.SubVersion, Path.Combine(UnZipPath, Utility.File));
         }
 
         /// <summary>

@@ -117,8 +117,8 @@ namespace AccurateUpdate.Tests
 
             await vm.InstallFullFile(new UpDataInfo { FullFilePath = zip, StartTime = time, Version = "102", SubVersion = "V1.0.2" });
             // GetVersion reads the file beside the running program.
-            File.Copy(Path.Combine(dir, "out", Uitily.File), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Uitily.File), true);
-            var version = Uitily.GetVersion();
+            File.Copy(Path.Combine(dir, "out", Utility.File), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Utility.File), true);
+            var version = Utility.GetVersion();
 
             Assert.Equal(time, version.VerDateTime);
             Assert.Equal("102", version.Ver);

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace Verson
 {
-    public class Uitily
+    public class Utility
     {
         public const string Fpix = "0010121314151718192001101213141517181920";
         public const string Spix = "SyveRo";
@@ -12,65 +12,64 @@ namespace Verson
 
         public static string Encrypt(string str)
         {
-            string r, r2;
-            string k0 = "";
-            string[] k = new string[255];
-            int str2, k9;
+            string keyHex, cipherHex;
+            string result = "";
+            string[] chars = new string[255];
+            int key, code;
             System.Random rd = new System.Random();
             for (int n = 0; n < str.Length; n++)
             {
-                str2 = rd.Next(0, 256);
-                r = str2.ToString("X");
-                if (r.Length == 1)
+                key = rd.Next(0, 256);
+                keyHex = key.ToString("X");
+                if (keyHex.Length == 1)
                 {
-                    r = "0" + r;
+                    keyHex = "0" + keyHex;
                 }
-                k[n] = str.Substring(n, 1);
-                System.Text.ASCIIEncoding ss = new System.Text.ASCIIEncoding();
-                k9 = ss.GetBytes(k[n])[0];
-                r2 = (str2 ^ k9).ToString("X");
-                if (r2.Length == 1)
+                chars[n] = str.Substring(n, 1);
+                System.Text.ASCIIEncoding ascii = new System.Text.ASCIIEncoding();
+                code = ascii.GetBytes(chars[n])[0];
+                cipherHex = (key ^ code).ToString("X");
+                if (cipherHex.Length == 1)
                 {
-                    r2 = "0" + r2;
+                    cipherHex = "0" + cipherHex;
                 }
-                k0 = k0 + r + r2;
+                result = result + keyHex + cipherHex;
             }
-            return k0;
+            return result;
         }
         public static string Decrypt(string str)
         {
-            string r = "";
+            string result = "";
             if (str.Length % 4 == 0)
             {
                 int n = str.Length / 4;
-                string k1, k2;
-                int k3, k4;
+                string keyHex, cipherHex;
+                int key, cipher;
                 for (int i = 0; i < n; i++)
                 {
-                    k1 = str.Substring(i * 4, 2);
-                    k2 = str.Substring(i * 4 + 2, 2);
-                    k3 = int.Parse(k1, System.Globalization.NumberStyles.AllowHexSpecifier);
-                    k4 = int.Parse(k2, System.Globalization.NumberStyles.AllowHexSpecifier);
-                    System.Text.ASCIIEncoding ss = new System.Text.ASCIIEncoding();
-                    byte[] b = new byte[] { (byte)(k3 ^ k4) };
-                    k1 = ss.GetString(b);
-                    r = r + k1;
+                    keyHex = str.Substring(i * 4, 2);
+                    cipherHex = str.Substring(i * 4 + 2, 2);
+                    key = int.Parse(keyHex, System.Globalization.NumberStyles.AllowHexSpecifier);
+                    cipher = int.Parse(cipherHex, System.Globalization.NumberStyles.AllowHexSpecifier);
+                    System.Text.ASCIIEncoding ascii = new System.Text.ASCIIEncoding();
+                    byte[] b = new byte[] { (byte)(key ^ cipher) };
+                    result = result + ascii.GetString(b);
                 }
             }
-            return r;
+            return result;
         }
 
         public static byte[] GetFpix()
         {
             try
             {
-                var aa = new byte[20];
+                var bytes = new byte[20];
                 for (int i = 0; i < 20; i++)
                 {
                     string str = Fpix.Substring(i * 2, 2);
-                    aa[i] = Convert.ToByte(str, 16);
+                    bytes[i] = Convert.ToByte(str, 16);
                 }
-                return aa;
+                return bytes;
             }
             catch (Exception)
             {
@@ -83,13 +82,12 @@ namespace Verson
         {
             try
             {
-                var aa = new byte[str.Length];
+                var bytes = new byte[str.Length];
                 for (int i = 0; i < str.Length; i++)
                 {
-                    char c9 = str[i];
-                    aa[i] = Convert.ToByte(c9);
+                    bytes[i] = Convert.ToByte(str[i]);
                 }
-                return aa;
+                return bytes;
             }
             catch (Exception)
             {
@@ -112,9 +110,7 @@ namespace Verson
             var v3= System.Text.Encoding.Default.GetBytes(v1);
             var v4 = System.Text.Encoding.Default.GetBytes(v2);
 
-             var tmp1 = fpix.Concat(spix).Concat(t1).Concat(t2).Concat(v3).Concat(v4).Concat(fpix);
-
-            return tmp1.ToArray();
+            return fpix.Concat(spix).Concat(t1).Concat(t2).Concat(v3).Concat(v4).Concat(fpix).ToArray();
         }
 
         public static  void CreateVerFile(DateTime? time,string ver, string sver,string filePath="")
@@ -155,9 +151,9 @@ namespace Verson
                 version.VerDateTime = DateTime.ParseExact(BitConverter.ToInt64(data, 26).ToString(), "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
                 version.UpDateTime = DateTime.ParseExact(BitConverter.ToInt64(data, 34).ToString(), "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
 
-                var verx= System.Text.Encoding.Default.GetString(data, 42, 40);
+                var ver= System.Text.Encoding.Default.GetString(data, 42, 40);
                 var subver= System.Text.Encoding.Default.GetString(data, 82, 40);
-                version.Ver= Decrypt(verx.Trim());
+                version.Ver= Decrypt(ver.Trim());
                 version.SubVer= Decrypt(subver.Trim());
                 return version;
             }
