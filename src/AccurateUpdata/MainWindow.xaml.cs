@@ -95,11 +95,11 @@ namespace AccurateUpdata
 
         private void Button_select_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.FolderBrowserDialog openFileDialog = new System.Windows.Forms.FolderBrowserDialog();
-            openFileDialog.Description = "选择文件夹，将用来存新下载的全量包。";
-            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+            folderDialog.Description = "选择文件夹，将用来存新下载的全量包。";
+            if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                _vm.LocalPath = openFileDialog.SelectedPath;
+                _vm.LocalPath = folderDialog.SelectedPath;
             }
         }
 
